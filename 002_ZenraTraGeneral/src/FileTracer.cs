@@ -1,0 +1,45 @@
+namespace ZenraTra.General
+{
+	using System.IO;
+
+	public static class FileTracer
+	{
+		public static void Activate(string sNameBase = null)
+		{
+			string
+				sPath;
+
+			sPath = Path.GetTempPath();
+			if (string.IsNullOrEmpty(sNameBase))
+				sNameBase = "FileTracer.out";
+
+			sPath = Path.Combine(sPath, sNameBase);
+			try
+			{
+				// Any previous trace file is deleted, so each activation starts a fresh file.
+				if (File.Exists(sPath))
+					File.Delete(sPath);
+
+				TextWriter
+					txw = new StreamWriter(sPath);
+				// Each write is flushed at once, so the file holds everything written so far even
+				// if the process ends early.
+				TraceHelper.LineWrite = new TraceHelper.OutputStringLine(
+											(s) =>
+											{
+												txw.WriteLine(s);
+												txw.Flush();
+											});
+				TraceHelper.StringWrite = new TraceHelper.OutputStringLine(
+												(s) =>
+												{
+													txw.Write(s);
+													txw.Flush();
+												});
+			}
+			// Intentionally empty, if this fails... tracing will be off.
+			catch { }
+		}
+	}
+
+}
