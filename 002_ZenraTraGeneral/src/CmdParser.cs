@@ -205,7 +205,7 @@ namespace ZenraTra.General
                     return -1;
                 char chMark = this.parser.Normalize(this.parser.TailMarker);
                 // Only the first marker counts, so "a:b:c" has head "a" and tail "b:c".
-                return sOpt.IndexOf(chMark);
+                return this.parser.Normalize(sOpt).IndexOf(chMark);
             }
             public string Head()
             {

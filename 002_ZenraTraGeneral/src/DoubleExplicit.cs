@@ -172,11 +172,10 @@ namespace ZenraTra.General
         /// </summary>
         public void RoundEven()
         {
-            if(Fraction >= 0.5)
+            bool bIsEven = ((long)(Integer) & 0x1) == 0;
+            if(Fraction > 0.5 || (Fraction == 0.5 && !bIsEven))
                 Integer += 1.0;
             Fraction = 0.0;
-            bool bIsEven = ((long)(Integer) & 0x1) == 0;
-            if(!bIsEven) Integer += 1.0;
             // This renormalises, so 9.6 becomes 10 and then integer 1 with the exponent raised by
             // one.
             Reconvert();

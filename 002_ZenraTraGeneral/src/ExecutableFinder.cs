@@ -21,9 +21,9 @@ namespace ZenraTra.General
 
         static ExecutableFinder()
         {
-            // Split keeps empty entries, so a doubled or trailing ';' in PATH yields "" entries; a
-            // missing PATH variable makes the static constructor throw.
-            IEnumerable<string> ePath = Enumerable.Concat(new string[] { }, Environment.GetEnvironmentVariable("PATH").Split(';'));
+            // Split keeps empty entries, so a doubled or trailing separator in PATH yields ""
+            // entries; a missing PATH variable makes the static constructor throw.
+            IEnumerable<string> ePath = Enumerable.Concat(new string[] { }, Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator));
             PathList = new List<string>(ePath);
 
             // Only entries beginning with '.' are kept, so stray or empty PATHEXT items never get

@@ -26,7 +26,7 @@ namespace ZenraTra.General
       FileInfo fi = new System.IO.FileInfo(sFileName);
 
       // check creation time
-      if (fi.CreationTime == FileUtilities.DateVoid) return fi.LastAccessTime;
+      if (fi.CreationTime == FileUtilities.DateVoid) return fi.LastWriteTime;
       // Otherwise the later of creation and last write wins; for example, a file copied in today
       // but last edited a year ago reports today.
       if (fi.LastWriteTime == FileUtilities.DateVoid) return fi.CreationTime;

@@ -287,6 +287,14 @@ namespace ZenraTra.General
         {
             return this.Compare(other);
         }
+        /// <summary>
+        /// The ordering hook for derived things. HTBase holds nothing but its children, so its
+        /// own order is by ChildCount, fewer children first.
+        /// </summary>
+        public virtual int Compare(HTBase other)
+        {
+            return this.ChildCount.CompareTo(other.ChildCount);
+        }
         #endregion
     }
 }

@@ -44,7 +44,7 @@ namespace ZenraTra.General
       // 0.9999995, so they are equal under 1e-6. Zero against a non-zero value gives ratio 0 and
       // never matches.
       if (d1 < d2) d1 = d1 / d2; else d1 = d2 / d1;
-      return ((1.0d - Math.Abs(d1)) < dMinDiff);
+      return (Math.Abs(1.0d - d1) < dMinDiff);
     }
 
     public static bool Equal(float f1, float f2)
@@ -59,7 +59,7 @@ namespace ZenraTra.General
     {
       if (f1 == f2) return true;
       if (f1 < f2) f1 = f1 / f2; else f1 = f2 / f1;
-      return ((1.0f - Math.Abs(f1)) < dMinDiff);
+      return (Math.Abs(1.0f - f1) < dMinDiff);
     }
 
     public static float NthRoot(float fValue, float fPwr)

@@ -228,7 +228,7 @@ namespace ZenraTra.General
             T iRet = aitm[i];
             if (bRemove)
             {
-                aitm[cHigh] = default(T);
+                aitm[i] = default(T);
                 cHigh = Dec(cHigh);
 
                 iSerial++;      // for serial check
