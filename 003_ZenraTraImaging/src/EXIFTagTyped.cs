@@ -171,15 +171,11 @@ namespace ZenraTra.Imaging {
                     ib <<= j * 8;
                     ivSample += ib;
                 }
-                // signed analysis
-                if (abData.Length <= 8) {
-                    bool bSigned = ((abData[abData.Length - 1] & 0x80) > 0);
+                // signed analysis: only the signed types read a set top bit as negative
+                if (Type == EXIFPropertyTypes.SignedByte || Type == EXIFPropertyTypes.SignedInt) {
+                    bool bSigned = ((abData[ix2 - 1] & 0x80) > 0);
                     if (bSigned) {
-                        long lv = 0x7f;
-                        for (int j = 1; j < abData.Length; j++) {
-                            lv <<= 8; lv += 0xFF;
-                        }
-                        ivSample -= lv;
+                        ivSample -= 1L << (cBase * 8);
                     }
                 }
                 // Convert.ToInt32 throws OverflowException for a sample outside the int range.

@@ -71,7 +71,14 @@ namespace ZenraTra.Imaging
             string sSpace = assembly.FullName.Split(',')[0];
             string sPath = string.Format("{0}.{1}", sSpace, sImageName);
             Stream s = assembly.GetManifestResourceStream(sPath);
-            return Image.FromStream(s);
+            // Mono's GDI+ reads the tags of a JPEG from a file alone, never from a stream, so the
+            // image is loaded through a temporary file, which it holds.
+            string sTemp = Path.GetTempFileName();
+            using (FileStream fs = File.Create(sTemp))
+            {
+                s.CopyTo(fs);
+            }
+            return Image.FromFile(sTemp);
         }
         #endregion //load dummy image file from embedded resources
 
@@ -1082,9 +1089,9 @@ namespace ZenraTra.Imaging
                         pi = tgi.CreatePropertyItem();
                         img.SetPropertyItem(pi);
                     }
-                    tg = tgi.Clone();
-                    newTagTbl.Add(tg.Code, tg);
                 }
+                tg = tgi.Clone();
+                newTagTbl.Add(tg.Code, tg);
             }
             TagTable.Clear();
             tgtblItems = newTagTbl;
@@ -1109,7 +1116,7 @@ namespace ZenraTra.Imaging
             }
 
             Image img = null;
-            if (sFileNamePathAlternate != null || bCloneImage)
+            if (sFileNamePathAlternate != null || bCloneImage || Dirty)
             {
                 img = LoadImageFromFile(bCloneImage);
             }
@@ -1231,7 +1238,7 @@ namespace ZenraTra.Imaging
                 tg.Add(tgit);   // deep add on the image clone tag table
             }
             // save the new image
-            Update(sFileNameNew, bCloneImage);
+            tg.Update(sFileNameNew, bCloneImage);
             return tg;
         }
         public EXIFTaggedImage Clone()

@@ -1,0 +1,36 @@
+using System.Drawing.Imaging;
+
+namespace ZenraTra.Imaging {
+    /// <summary>
+    /// base of the string tag classes, whose value is the text of the tag
+    /// </summary>
+    public abstract class EXIFTagStringBase : EXIFTagTyped<string> {
+        // constructors
+        protected EXIFTagStringBase(ExifTypeDescriptor tdesc, byte[] abValue)
+            : base(tdesc, abValue) {
+        }
+        protected EXIFTagStringBase(ExifTypeDescriptor tdesc, string s)
+            : base(tdesc, s) {
+        }
+        public override string Print() {
+            return Value;
+        }
+        public override void FromString(string s) {
+            Value = s;
+        }
+        /// <summary>
+        /// a case-insensitive comparison with another text
+        /// </summary>
+        /// <param name="tOther">text to be compared</param>
+        /// <returns>low/high/equal result</returns>
+        public override ECompare Comparison(string tOther) {
+            return CompareStrings(Value, tOther);
+        }
+        /// <summary>
+        /// the text is encoded afresh, and a Normal string gets its NUL
+        /// </summary>
+        public override PropertyItem CreatePropertyItem() {
+            return EXIFTaggedImage.CreatePropertyItem(this);
+        }
+    }
+}
