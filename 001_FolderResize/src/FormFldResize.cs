@@ -808,8 +808,8 @@ namespace FolderResize
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("{0} --> {1}, original {2}x{3}, new {4}x{5}.  Orientation was {6}, rotation applied was {7}.",
                 sInputImageName, sOutputImageName,
-                rslt.OldSize.Height, rslt.OldSize.Width,
-                rslt.NewSize.Height, rslt.NewSize.Width,
+                rslt.OldSize.Width, rslt.OldSize.Height,
+                rslt.NewSize.Width, rslt.NewSize.Height,
                 rslt.OldOrientation, rslt.RotationUsed.Description);
 
             frmimg.ShowImage(rslt.ImageOld, rslt.ImageNew, sb.ToString());
