@@ -205,33 +205,49 @@ namespace FolderResize
                 rslt.RotationUsed = (Rotation == ERotateType.Exif) ?
                     ChoiceForOrientation(rslt.OldOrientation) : FindChoice(Rotation);
 
-                Image imgNew = ImageUtilities.SafeCloneImage(imgOld);
-                imgNew.RotateFlip(rslt.RotationUsed.RotateFlip);
-                if (ResizedWidth > 0)
+                // A decoded copy keeps the source's tags and, unlike a bitmap drawn in memory,
+                // takes tags and turns under GDI+ on Mono too.
+                Image imgNew = (Image)imgOld.Clone();
+                if (RemoveAllProperties)
                 {
-                    Size sz = new Size((int)ResizedWidth,
-                        (int)(ResizedWidth * imgNew.Height / imgNew.Width));
-                    Image imgTurned = imgNew;
-                    imgNew = ImageUtilities.SafeCloneImage(imgTurned, PixelFormat.Format24bppRgb, sz);
-                    imgTurned.Dispose();
+                    foreach (int id in imgNew.PropertyIdList)
+                        imgNew.RemovePropertyItem(id);
                 }
-                rslt.ImageNew = imgNew;
-                rslt.NewSize = imgNew.Size;
-
-                if (!RemoveAllProperties)
+                else
                 {
-                    foreach (PropertyItem pi in imgOld.PropertyItems)
+                    if (SuppressGPS)
                     {
-                        if (SuppressGPS && pi.Id <= iLastGPSId)
-                            continue;
-                        imgNew.SetPropertyItem(pi);
+                        foreach (int id in imgNew.PropertyIdList)
+                            if (id <= iLastGPSId)
+                                imgNew.RemovePropertyItem(id);
                     }
-
                     if (rslt.RotationUsed.RotateType != ERotateType.None)
                         imgNew.SetPropertyItem(EXIFTagBase.Create(KnownEXIFIDCodes.Orientation, 1).CreatePropertyItem());
                     if (AddSoftwareTag)
                         imgNew.SetPropertyItem(EXIFTagBase.Create(KnownEXIFIDCodes.Software, SoftwareTagText).CreatePropertyItem());
                 }
+                imgNew.RotateFlip(rslt.RotationUsed.RotateFlip);
+
+                if (ResizedWidth > 0)
+                {
+                    Size sz = new Size((int)ResizedWidth,
+                        (int)(ResizedWidth * imgNew.Height / imgNew.Width));
+                    Image imgScaled = ImageUtilities.SafeCloneImage(imgNew, PixelFormat.Format24bppRgb, sz);
+                    foreach (PropertyItem pi in imgNew.PropertyItems)
+                    {
+                        // GDI+ under Mono takes no tags on a bitmap made in memory, so there the
+                        // scaled image goes without them.
+                        try
+                        {
+                            imgScaled.SetPropertyItem(pi);
+                        }
+                        catch { }
+                    }
+                    imgNew.Dispose();
+                    imgNew = imgScaled;
+                }
+                rslt.ImageNew = imgNew;
+                rslt.NewSize = imgNew.Size;
 
                 rslt.Success = true;
             }

@@ -1011,9 +1011,15 @@ namespace ZenraTra.Imaging
                         PropertyItem ydProp = ydTg.CreatePropertyItem();
                         PropertyItem createProp = createTg.CreatePropertyItem();
                         //
-                        img.SetPropertyItem(xdProp);
-                        img.SetPropertyItem(ydProp);
-                        img.SetPropertyItem(createProp);
+                        // GDI+ under Mono takes no tags on a bitmap made in memory; there the clone
+                        // goes without them, as CloneImageProperties skips what cannot be set.
+                        try
+                        {
+                            img.SetPropertyItem(xdProp);
+                            img.SetPropertyItem(ydProp);
+                            img.SetPropertyItem(createProp);
+                        }
+                        catch { }
                     }
 
                 }
