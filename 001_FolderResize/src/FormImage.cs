@@ -67,7 +67,7 @@ namespace FolderResize
             this.butnAccept.Name = "butnAccept";
             this.butnAccept.Size = new System.Drawing.Size(72, 24);
             this.butnAccept.Text = "Accept";
-            this.butnAccept.Click += new System.EventHandler(this.butnAccept_Click);
+            this.butnAccept.Click += new System.EventHandler(this.butnAction_Click);
             // 
             // butnSkip
             // 
@@ -75,7 +75,7 @@ namespace FolderResize
             this.butnSkip.Name = "butnSkip";
             this.butnSkip.Size = new System.Drawing.Size(72, 24);
             this.butnSkip.Text = "Skip";
-            this.butnSkip.Click += new System.EventHandler(this.butnSkip_Click);
+            this.butnSkip.Click += new System.EventHandler(this.butnAction_Click);
             // 
             // butnStop
             // 
@@ -83,7 +83,7 @@ namespace FolderResize
             this.butnStop.Name = "butnStop";
             this.butnStop.Size = new System.Drawing.Size(72, 24);
             this.butnStop.Text = "Stop";
-            this.butnStop.Click += new System.EventHandler(this.butnStop_Click);
+            this.butnStop.Click += new System.EventHandler(this.butnAction_Click);
             // 
             // FormImage
             // 
@@ -132,21 +132,14 @@ namespace FolderResize
             }
         }
 
-        private void butnAccept_Click(object sender, EventArgs e)
+        private void butnAction_Click(object sender, EventArgs e)
         {
-            action = EAction.Accept;
-            bWaiting = false;
-        }
-
-        private void butnSkip_Click(object sender, EventArgs e)
-        {
-            action = EAction.Skip;
-            bWaiting = false;
-        }
-
-        private void butnStop_Click(object sender, EventArgs e)
-        {
-            action = EAction.Stop;
+            if (sender == butnAccept)
+                action = EAction.Accept;
+            else if (sender == butnSkip)
+                action = EAction.Skip;
+            else
+                action = EAction.Stop;
             bWaiting = false;
         }
 

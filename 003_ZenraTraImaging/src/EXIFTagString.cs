@@ -24,12 +24,5 @@ namespace ZenraTra.Imaging {
         public EXIFTagString(ExifTypeDescriptor tdesc, string s)
             : base(tdesc, s) {
         }
-        /// <summary>
-        /// the stored data holds the text alone; CreatePropertyItem adds the NUL
-        /// </summary>
-        public override string Value {
-            get { return ValueString; }
-            set { ValueString = value; }
-        }
     }
 }

@@ -12,6 +12,15 @@ namespace ZenraTra.Imaging {
         protected EXIFTagStringBase(ExifTypeDescriptor tdesc, string s)
             : base(tdesc, s) {
         }
+        /// <summary>
+        /// the text up to its NUL, through the encoder that EXIFTagTyped picks for the subtype:
+        /// ASCII, or UTF-16LE for a UnicodeString. A Normal string's NUL is added by
+        /// CreatePropertyItem.
+        /// </summary>
+        public override string Value {
+            get { return ValueString; }
+            set { ValueString = value; }
+        }
         public override string Print() {
             return Value;
         }

@@ -24,13 +24,5 @@ namespace ZenraTra.Imaging {
         public EXIFTagUnicodeString(ExifTypeDescriptor tdesc, string s)
             : base(tdesc, s) {
         }
-        /// <summary>
-        /// the UnicodeString subtype makes EXIFTagTyped pick the Unicode encoder, so the text
-        /// goes through it both ways
-        /// </summary>
-        public override string Value {
-            get { return ValueString; }
-            set { ValueString = value; }
-        }
     }
 }
