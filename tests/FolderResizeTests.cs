@@ -129,10 +129,22 @@ namespace FolderResize.Tests
             });
         }
 
+        private static IEnumerable<Control> AllControls(Control ctl)
+        {
+            foreach (Control c in ctl.Controls)
+            {
+                yield return c;
+                foreach (Control cc in AllControls(c))
+                    yield return cc;
+            }
+        }
+
         [Fact]
-        public void Source_TypedPathEnablesStartAndDropsTheSelection()
+        public void Source_DialogsAndTypedPathSetTheImagesAndEnableStart()
         {
             string sFolder = NewFolder();
+            foreach (string sName in new[] { "a.jpg", "b.jpg", "c.jpg" })
+                File.Copy(Fixture("exif.jpg"), Path.Combine(sFolder, sName));
             RunUI(() =>
             {
                 using (FormFldResize frm = new FormFldResize())
@@ -144,11 +156,41 @@ namespace FolderResize.Tests
 
                     tbxImagePath.Text = Path.Combine(sFolder, "missing");
                     Assert.False(butnStart.Enabled);
-
-                    SetField(frm, "asSelectedFiles", new string[] { Path.Combine(sFolder, "a.jpg") });
+                    Assert.False(butnOpenFolder.Enabled);
                     tbxImagePath.Text = sFolder;
                     Assert.True(butnStart.Enabled);
                     Assert.True(butnOpenFolder.Enabled);
+
+                    // the file dialog is answered as a user would: two names typed, then Open;
+                    // the folder dialog, which starts on the base folder, with OK
+                    using (Watch(frm, f =>
+                    {
+                        List<Control> lst = AllControls(f).ToList();
+                        ComboBox cbxName = lst.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                        if (cbxName != null)
+                            cbxName.Text = "\"a.jpg\" \"c.jpg\"";
+                        Button butnAnswer = lst.OfType<Button>().FirstOrDefault(b => b.Text == "Open" || b.Text == "OK");
+                        if (butnAnswer != null)
+                            butnAnswer.PerformClick();
+                        else
+                            f.Close();
+                    }))
+                    {
+                        Field<Button>(frm, "butnFiles").PerformClick();
+                        Assert.Equal(new[] { "a.jpg", "c.jpg" }, Field<string[]>(frm, "asSelectedFiles").Select(Path.GetFileName));
+                        Assert.Equal(sFolder, tbxImagePath.Text);
+                        butnStart.PerformClick();
+                        Assert.Equal(new[] { "a_RSZ.jpg", "c_RSZ.jpg" },
+                            Directory.GetFiles(Path.Combine(sFolder, "ResizedFolder")).Select(Path.GetFileName).OrderBy(n => n));
+
+                        Field<Button>(frm, "butnFolder").PerformClick();
+                        Assert.Null(Field<string[]>(frm, "asSelectedFiles"));
+                        Assert.Equal(sFolder, tbxImagePath.Text);
+                    }
+
+                    // typing drops a file selection
+                    SetField(frm, "asSelectedFiles", new string[] { Path.Combine(sFolder, "a.jpg") });
+                    tbxImagePath.Text = sFolder + Path.DirectorySeparatorChar;
                     Assert.Null(Field<string[]>(frm, "asSelectedFiles"));
 
                     // a sub-folder name of spaces counts as none
@@ -167,6 +209,7 @@ namespace FolderResize.Tests
             out List<string> lstResults)
         {
             List<string> lstBoxes = new List<string>();
+            HashSet<Form> setAnswered = new HashSet<Form>();
             List<string> lstOut = null;
             RunUI(() =>
             {
@@ -177,12 +220,9 @@ namespace FolderResize.Tests
                     Field<CheckBox>(frm, "ckbxReview").Checked = bReview;
                     using (Watch(frm, f =>
                     {
-                        FormImage fi = f as FormImage;
-                        if (fi != null)
-                        {
-                            // a review window shows each image in turn
+                        // the review window is answered by the timer below, image by image
+                        if (f is FormImage || !setAnswered.Add(f))
                             return;
-                        }
                         lstBoxes.Add(f.Text);
                         f.Close();
                     }))

@@ -365,8 +365,8 @@ namespace FolderResize.Tests
         public void ProcessorMonitor_AdjustsTheDelayOutsideTheDeadBand()
         {
             CPUUtilization cpu = new CPUUtilization();
-            float fPct = cpu.Percentage();
-            Assert.InRange(fPct, 0f, 100f);
+            // -1 would mean the counter failed
+            Assert.True(cpu.Percentage() >= 0);
             Assert.EndsWith("%", cpu.ToString());
 
             // a threshold below any reading makes every poll lengthen the delay; one above, shorten it

@@ -177,6 +177,9 @@ namespace FolderResize.Tests
             Assert.Equal(new EXIFRational(72, 1), oValue);
             sText = "72/1 1/2";
             Assert.False(ExifTypeDescriptor.ValidEntry(tdRes, ref sText, out oValue));
+            sText = "72/x";
+            Assert.False(ExifTypeDescriptor.ValidEntry(tdRes, ref sText, out oValue));
+            Assert.Null(oValue);
             sText = "1 2";
             Assert.True(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.BitsPerSample), ref sText, out oValue));
             Assert.Equal(new[] { 1, 2 }, oValue);

@@ -65,22 +65,21 @@ namespace FolderResize.Tests
         }
 
         /// <summary>
-        /// Calls handler for each new window that the UI thread shows (a review window, a dialog,
-        /// a message box, whose caption is its Text), until the timer is disposed.
+        /// Hands each window that the UI thread shows (a review window, a dialog, a message box,
+        /// whose caption is its Text) to handler, until the timer is disposed. The handler runs
+        /// after the tick, so a window it opens does not stop the watch, and a window still open
+        /// on a later tick is handed over again.
         /// </summary>
         public static System.Windows.Forms.Timer Watch(Form frmMain, Action<Form> handler)
         {
-            HashSet<Form> seen = new HashSet<Form>();
             System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer();
             tmr.Interval = 100;
             tmr.Tick += (s, e) =>
             {
                 foreach (Form frm in OpenForms())
                 {
-                    if (frm == frmMain || !frm.Visible || seen.Contains(frm))
-                        continue;
-                    seen.Add(frm);
-                    handler(frm);
+                    if (frm != frmMain && frm.Visible)
+                        frm.BeginInvoke(handler, frm);
                 }
             };
             tmr.Start();
