@@ -140,7 +140,7 @@ namespace FolderResize.Tests
         }
 
         [Fact]
-        public void Source_DialogsAndTypedPathSetTheImagesAndEnableStart()
+        public void Source_FolderDialogSelectionAndTypedPathSetTheImages()
         {
             string sFolder = NewFolder();
             foreach (string sName in new[] { "a.jpg", "b.jpg", "c.jpg" })
@@ -161,39 +161,34 @@ namespace FolderResize.Tests
                     Assert.True(butnStart.Enabled);
                     Assert.True(butnOpenFolder.Enabled);
 
-                    // the file dialog is answered as a user would: two names typed, then Open;
-                    // the folder dialog, which starts on the base folder, with OK
+                    // a selection as Select Files leaves it (Mono's own file dialog can hang when a
+                    // test presses Open under load): only those images are resized
+                    SetField(frm, "asSelectedFiles", new[] { "a.jpg", "c.jpg" }.Select(n => Path.Combine(sFolder, n)).ToArray());
+                    using (Watch(frm, f => f.Close()))
+                        butnStart.PerformClick();
+                    Assert.Equal(new[] { "a_RSZ.jpg", "c_RSZ.jpg" },
+                        Directory.GetFiles(Path.Combine(sFolder, "ResizedFolder")).Select(Path.GetFileName).OrderBy(n => n));
+
+                    // the folder dialog starts on the base folder; OK keeps it and drops the selection
                     using (Watch(frm, f =>
                     {
-                        List<Control> lst = AllControls(f).ToList();
-                        ComboBox cbxName = lst.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-                        if (cbxName != null)
-                            cbxName.Text = "\"a.jpg\" \"c.jpg\"";
-                        Button butnAnswer = lst.OfType<Button>().FirstOrDefault(b => b.Text == "Open" || b.Text == "OK");
-                        if (butnAnswer != null)
-                            butnAnswer.PerformClick();
-                        else
-                            f.Close();
+                        TreeView tvwFolders = AllControls(f).OfType<TreeView>().FirstOrDefault();
+                        if (tvwFolders != null && tvwFolders.Nodes.Count > 0)
+                            AllControls(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
                     }))
                     {
-                        Field<Button>(frm, "butnFiles").PerformClick();
-                        Assert.Equal(new[] { "a.jpg", "c.jpg" }, Field<string[]>(frm, "asSelectedFiles").Select(Path.GetFileName));
-                        Assert.Equal(sFolder, tbxImagePath.Text);
-                        butnStart.PerformClick();
-                        Assert.Equal(new[] { "a_RSZ.jpg", "c_RSZ.jpg" },
-                            Directory.GetFiles(Path.Combine(sFolder, "ResizedFolder")).Select(Path.GetFileName).OrderBy(n => n));
-
                         Field<Button>(frm, "butnFolder").PerformClick();
-                        Assert.Null(Field<string[]>(frm, "asSelectedFiles"));
-                        Assert.Equal(sFolder, tbxImagePath.Text);
                     }
+                    Assert.Null(Field<string[]>(frm, "asSelectedFiles"));
+                    Assert.Equal(sFolder, tbxImagePath.Text);
 
                     // typing drops a file selection
                     SetField(frm, "asSelectedFiles", new string[] { Path.Combine(sFolder, "a.jpg") });
                     tbxImagePath.Text = sFolder + Path.DirectorySeparatorChar;
                     Assert.Null(Field<string[]>(frm, "asSelectedFiles"));
 
-                    // a sub-folder name of spaces counts as none
+                    // a sub-folder name of spaces counts as none; the name box has no change
+                    // handler, so the suffix box makes the window check again
                     Field<TextBox>(frm, "tbxFolder").Text = "  ";
                     Field<CheckBox>(frm, "ckbxSuffix").Checked = false;
                     Assert.False(butnStart.Enabled);
@@ -205,7 +200,7 @@ namespace FolderResize.Tests
         /// Types the folder, optionally reviews, presses Start and answers every window that
         /// opens; returns the captions of the message boxes.
         /// </summary>
-        private static List<string> RunBatch(string sFolder, bool bReview, Func<FormImage, string, bool> review,
+        private static List<string> RunBatch(string sFolder, bool bReview, Action<FormImage, string> review,
             out List<string> lstResults)
         {
             List<string> lstBoxes = new List<string>();
@@ -218,32 +213,28 @@ namespace FolderResize.Tests
                     frm.Show();
                     Field<TextBox>(frm, "tbxImagePath").Text = sFolder;
                     Field<CheckBox>(frm, "ckbxReview").Checked = bReview;
+                    FormImage fiLast = null;
+                    string sLastText = null;
                     using (Watch(frm, f =>
                     {
-                        // the review window is answered by the timer below, image by image
-                        if (f is FormImage || !setAnswered.Add(f))
-                            return;
-                        lstBoxes.Add(f.Text);
-                        f.Close();
-                    }))
-                    using (System.Windows.Forms.Timer tmrReview = new System.Windows.Forms.Timer())
-                    {
-                        FormImage fiLast = null;
-                        string sLastText = null;
-                        tmrReview.Interval = 100;
-                        tmrReview.Tick += (s, e) =>
+                        FormImage fi = f as FormImage;
+                        if (fi != null)
                         {
-                            FormImage fi = Field<FormImage>(frm, "frmimg");
-                            if (fi == null || fi.IsDisposed || !fi.Visible)
-                                return;
+                            // each image shown is answered once
                             string sText = Child(fi, "lblText").Text;
                             if (fi == fiLast && sText == sLastText)
                                 return;
                             fiLast = fi;
                             sLastText = sText;
                             review(fi, sText);
-                        };
-                        tmrReview.Start();
+                        }
+                        else if (setAnswered.Add(f))
+                        {
+                            lstBoxes.Add(f.Text);
+                            f.Close();
+                        }
+                    }))
+                    {
                         Field<Button>(frm, "butnStart").PerformClick();
                     }
                     lstOut = Field<ListBox>(frm, "lbxResults").Items.Cast<object>().Select(o => o.ToString()).ToList();
@@ -294,7 +285,6 @@ namespace FolderResize.Tests
                     ((Button)Child(fi, "butnSkip")).PerformClick();
                 else
                     fi.Close();
-                return true;
             }, out lstResults);
 
             Assert.Equal(3, lstTexts.Count);

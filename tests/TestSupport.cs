@@ -66,31 +66,59 @@ namespace FolderResize.Tests
 
         /// <summary>
         /// Hands each window that the UI thread shows (a review window, a dialog, a message box,
-        /// whose caption is its Text) to handler, until the timer is disposed. The handler runs
-        /// after the tick, so a window it opens does not stop the watch, and a window still open
-        /// on a later tick is handed over again.
+        /// whose caption is its Text) to handler on that thread, every 100 ms until disposed. A
+        /// thread of its own polls, since Mono's form timers can stop when a dialog closes; a
+        /// window still open on a later poll is handed over again.
         /// </summary>
-        public static System.Windows.Forms.Timer Watch(Form frmMain, Action<Form> handler)
+        public static IDisposable Watch(Form frmMain, Action<Form> handler)
         {
-            System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer();
-            tmr.Interval = 100;
-            tmr.Tick += (s, e) =>
+            return new Watcher(frmMain, handler);
+        }
+
+        private class Watcher : IDisposable
+        {
+            private volatile bool bStop;
+            private Thread thr;
+
+            public Watcher(Form frmMain, Action<Form> handler)
             {
-                foreach (Form frm in OpenForms())
+                thr = new Thread(() =>
                 {
-                    if (frm != frmMain && frm.Visible)
-                        frm.BeginInvoke(handler, frm);
-                }
-            };
-            tmr.Start();
-            return tmr;
+                    while (!bStop)
+                    {
+                        Thread.Sleep(100);
+                        foreach (Form frm in OpenForms())
+                        {
+                            try
+                            {
+                                if (frm != frmMain && frm.Visible && frm.IsHandleCreated)
+                                    frm.BeginInvoke(handler, frm);
+                            }
+                            catch (InvalidOperationException) { }
+                        }
+                    }
+                });
+                thr.IsBackground = true;
+                thr.Start();
+            }
+
+            public void Dispose()
+            {
+                bStop = true;
+                thr.Join();
+            }
         }
 
         private static List<Form> OpenForms()
         {
+            // read from the watching thread while the UI thread may change the collection
             List<Form> lst = new List<Form>();
-            foreach (Form frm in Application.OpenForms)
-                lst.Add(frm);
+            try
+            {
+                foreach (Form frm in Application.OpenForms)
+                    lst.Add(frm);
+            }
+            catch (InvalidOperationException) { }
             return lst;
         }
 
