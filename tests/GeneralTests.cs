@@ -81,7 +81,8 @@ namespace FolderResize.Tests
             Assert.Equal(-1234.5, (double)dx, 9);
 
             // halves go to the even neighbour, everything else to the nearest
-            foreach (double[] ad in new[] { new[] { 2.5, 2 }, new[] { 3.5, 4 }, new[] { 3.2, 3 }, new[] { 2.7, 3 }, new[] { 9.6, 10 } })
+            foreach (double[] ad in new[] { new[] { 2.5, 2 }, new[] { 3.5, 4 }, new[] { 3.2, 3 }, new[] { 2.7, 3 }, new[] { 9.6, 10 },
+                new[] { -2.5, -2 }, new[] { -3.5, -4 }, new[] { -2.7, -3 }, new[] { -9.6, -10 } })
             {
                 DoubleExplicit dxr = ad[0];
                 dxr.RoundEven();
@@ -94,6 +95,14 @@ namespace FolderResize.Tests
             dxq = 1.6;
             dxq.Round(4, true);
             Assert.Equal(1.75, dxq.Value, 9);
+            // negative fractions step away from zero too, and carry into the integer
+            dxq = -1.9;
+            dxq.Round(4, false);
+            Assert.Equal(-2.0, dxq.Value, 9);
+            Assert.Equal(-2.0, dxq.Integer);
+            dxq = -2.3;
+            dxq.Round(4, true);
+            Assert.Equal(-2.5, dxq.Value, 9);
             Assert.Throws<Exception>(() => { dxq.Mantissa = 12.0; });
         }
 

@@ -155,14 +155,15 @@ namespace ZenraTra.General
             double trem = Math.Abs( Fraction - dtrunc);
             double eps = fStepSize / 2.0;
 
+            // the step and the carry go away from zero, by the sign of the fraction
             if (bForce ? (trem > 0.0) : trem >= eps)
-                dtrunc += fStepSize;
+                dtrunc += Math.Sign(Fraction) * fStepSize;
             // A carry to 1.0 moves into Integer. The exponent is not renormalised, so the mantissa
             // can reach 10.
-            if (dtrunc >= 1.0)
+            if (Math.Abs(dtrunc) >= 1.0)
             {
-                Integer += 1.0;
-                dtrunc--;
+                Integer += Math.Sign(dtrunc);
+                dtrunc -= Math.Sign(dtrunc);
             }
             Fraction = dtrunc;
         }
@@ -173,8 +174,9 @@ namespace ZenraTra.General
         public void RoundEven()
         {
             bool bIsEven = ((long)(Integer) & 0x1) == 0;
-            if(Fraction > 0.5 || (Fraction == 0.5 && !bIsEven))
-                Integer += 1.0;
+            double dMagnitude = Math.Abs(Fraction);
+            if(dMagnitude > 0.5 || (dMagnitude == 0.5 && !bIsEven))
+                Integer += Math.Sign(Fraction);
             Fraction = 0.0;
             // This renormalises, so 9.6 becomes 10 and then integer 1 with the exponent raised by
             // one.
