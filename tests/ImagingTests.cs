@@ -35,6 +35,7 @@ namespace FolderResize.Tests
             Assert.Equal(6, ((EXIFTagNumeric)tgimg[KnownEXIFIDCodes.Orientation]).Value);
             // an unsigned short with its top bit set stays positive
             Assert.Equal(65535, ((EXIFTagNumeric)tgimg[KnownEXIFIDCodes.ColorSpace]).Value);
+            Assert.Equal(1, ((EXIFTagNumeric)tgimg[KnownEXIFIDCodes.GainControl]).Value);
             Assert.Equal("Acme Z1", ((EXIFTagString)tgimg[KnownEXIFIDCodes.Model]).Value);
             Assert.Equal("72/1", tgimg[KnownEXIFIDCodes.XResolution].ToString());
             Assert.Equal(new DateTime(2021, 3, 4, 5, 6, 7), ((EXIFTagDateTime)tgimg[KnownEXIFIDCodes.DateTimeOriginal]).Value);
@@ -48,6 +49,7 @@ namespace FolderResize.Tests
 
             Assert.Equal("[Orientation (0x0112), Short/Normal] 1 items, 2 bytes: 6", tgimg[KnownEXIFIDCodes.Orientation].InformationString());
             Assert.Equal("1/125 (0.008)", tgimg[KnownEXIFIDCodes.ExposureTime].Print());
+            Assert.EndsWith(": 2021:03:04 05:06:07", tgimg[KnownEXIFIDCodes.DateTimeOriginal].InformationString());
             Assert.Equal(tgimg.TagTable.Count, ((IEnumerable)tgimg).Cast<EXIFTagBase>().Count());
 
             using (Image img = Image.FromFile(Fixture("exif.jpg")))
@@ -133,6 +135,12 @@ namespace FolderResize.Tests
             Assert.False(tgClone.Dirty);
             Assert.Equal("Acme Z1", tgClone.Model);
             Assert.True(File.Exists(sClone));
+            // a clone drawn in memory is saved whole, and the tagged clone keeps the tags
+            string sDrawn = Path.Combine(Path.GetDirectoryName(sPath), "drawn.jpg");
+            EXIFTaggedImage tgDrawn = tgSource.CloneTo(sDrawn, true);
+            Assert.Equal("Acme Z1", tgDrawn.Model);
+            using (Bitmap bmp = new Bitmap(sDrawn))
+                Assert.Equal(new Size(40, 20), bmp.Size);
 
             Assert.Throws<EXIFTagException>(() => tgimg[KnownEXIFIDCodes.Model] = EXIFTagBase.Create(KnownEXIFIDCodes.Artist, "x"));
         }
@@ -140,7 +148,12 @@ namespace FolderResize.Tests
         [Fact]
         public void CreateTags_FromValuesAndStrings()
         {
-            Assert.IsType<EXIFTagNumeric>(EXIFTagBase.Create(KnownEXIFIDCodes.Orientation, 3));
+            Assert.Equal(1, ((EXIFTagNumeric)EXIFTagBase.Create(KnownEXIFIDCodes.Orientation, 3)).Range);
+            // a signed int of four bytes reads back negative, from its value and its PropertyItem
+            ExifTypeDescriptor tdSigned = ExifTypeDescriptor.GetItemInfo(0x7774, (int)EXIFPropertyTypes.SignedInt, 4);
+            EXIFTagNumeric tgSigned = (EXIFTagNumeric)EXIFTagBase.Create(tdSigned, -5);
+            Assert.Equal(-5, tgSigned.Value);
+            Assert.Equal(-5, ((EXIFTagNumeric)EXIFTagBase.Create(tgSigned.CreatePropertyItem())).Value);
             Assert.IsType<EXIFTagDateTime>(EXIFTagBase.Create(KnownEXIFIDCodes.DateTimeOriginal, DateTime.Now));
             Assert.IsType<EXIFTagRational>(EXIFTagBase.Create(KnownEXIFIDCodes.XResolution, new EXIFRational(300, 1)));
             EXIFTagBase tgWhite = EXIFTagBase.Create(KnownEXIFIDCodes.WhitePoint, new[] { new EXIFRational(1, 2), new EXIFRational(3, 4) });
@@ -180,6 +193,11 @@ namespace FolderResize.Tests
             sText = "72/x";
             Assert.False(ExifTypeDescriptor.ValidEntry(tdRes, ref sText, out oValue));
             Assert.Null(oValue);
+            sText = "640";
+            Assert.True(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.PixelXDimension), ref sText, out oValue));
+            Assert.Equal(new[] { 640 }, oValue);
+            sText = "zz";
+            Assert.False(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.PixelXDimension), ref sText, out oValue));
             sText = "1 2";
             Assert.True(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.BitsPerSample), ref sText, out oValue));
             Assert.Equal(new[] { 1, 2 }, oValue);

@@ -50,6 +50,12 @@ namespace ZenraTra.Imaging {
         public override void FromString(string s) {
             Value = Convert.ToDateTime(s);
         }
+        /// <summary>
+        /// the date text as the file holds it
+        /// </summary>
+        public override string Print() {
+            return ValueString;
+        }
         public override ECompare Comparison(DateTime tOther) {
             int iCmp = Value.CompareTo(tOther);
             if (iCmp != 0) return (iCmp < 0) ? ECompare.Low : ECompare.High;

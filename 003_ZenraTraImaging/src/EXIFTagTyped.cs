@@ -167,7 +167,7 @@ namespace ZenraTra.Imaging {
                     throw new EXIFTagException("Integer property item out of range in numeric parsing");
                 }
                 for (int j = 0; j < cBase; j++) {
-                    int ib = (int)abData[ix1 + j];
+                    long ib = abData[ix1 + j];
                     ib <<= j * 8;
                     ivSample += ib;
                 }
@@ -207,7 +207,7 @@ namespace ZenraTra.Imaging {
             // the field is assigned directly, so this freshly built array is kept without the Data
             // setter's extra copy.
             this.abData = abData;
-            cRange = this.abData.Length;
+            cRange = aiValue.Length;
         }
         /// <summary>
         /// same as the other numeric extraction methods, to extract an array of rational fractions

@@ -1093,7 +1093,16 @@ namespace ZenraTra.Imaging
                         tgi.Dirty = false;    // reset its dirty flag
                                               // create a PropertyItem from value cache
                         pi = tgi.CreatePropertyItem();
-                        img.SetPropertyItem(pi);
+                        // GDI+ under Mono takes no tags on the clone drawn in memory; that clone
+                        // is saved without them, and this object keeps them.
+                        try
+                        {
+                            img.SetPropertyItem(pi);
+                        }
+                        catch
+                        {
+                            if (!bCloneImage) throw;
+                        }
                     }
                 }
                 tg = tgi.Clone();

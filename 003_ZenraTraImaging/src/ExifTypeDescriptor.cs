@@ -386,7 +386,7 @@ namespace ZenraTra.Imaging
 					new ExifTypeDescriptor( KnownEXIFIDCodes.FocalPlaneResolutionUnit, EXIFPropertyTypes.Short ),
 					new ExifTypeDescriptor( KnownEXIFIDCodes.FocalPlaneXResolution, EXIFPropertyTypes.UnsignedRational ),
 					new ExifTypeDescriptor( KnownEXIFIDCodes.FocalPlaneYResolution, EXIFPropertyTypes.UnsignedRational ),
-					new ExifTypeDescriptor( KnownEXIFIDCodes.GainControl, EXIFPropertyTypes.UnsignedRational ),
+					new ExifTypeDescriptor( KnownEXIFIDCodes.GainControl, EXIFPropertyTypes.Short ),
 					new ExifTypeDescriptor( KnownEXIFIDCodes.ImageDescription, EXIFPropertyTypes.String ),
 					new ExifTypeDescriptor( KnownEXIFIDCodes.ImageHeight, EXIFPropertyTypes.Short ), 
 					new ExifTypeDescriptor( KnownEXIFIDCodes.ImageUniqueID, EXIFPropertyTypes.String ),
@@ -1081,10 +1081,10 @@ namespace ZenraTra.Imaging
 				}
 				if ( bIntArray )
 				{
-					int[] ai2 = EXIFTagBase.StringToIntArray( sText, true );
-					// A null array means failure, and oValue keeps its earlier value, which is
+					int[] ai2 = EXIFTagBase.StringToIntArray( sText, false );
+					// An empty array means failure, and oValue keeps its earlier value, which is
 					// null on every path that reaches here.
-					if ( bSuccess =  ai2 != null )
+					if ( bSuccess =  ai2.Length > 0 )
 					{
 						oValue = ai2;
 					}
