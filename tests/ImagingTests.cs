@@ -198,6 +198,12 @@ namespace FolderResize.Tests
             Assert.Equal(new[] { 640 }, oValue);
             sText = "zz";
             Assert.False(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.PixelXDimension), ref sText, out oValue));
+            sText = "zz";
+            Assert.False(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.ExifVersion), ref sText, out oValue));
+            Assert.Null(oValue);
+            sText = "48 50 51 50";
+            Assert.True(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.ExifVersion), ref sText, out oValue));
+            Assert.Equal(new byte[] { 48, 50, 51, 50 }, oValue);
             sText = "1 2";
             Assert.True(ExifTypeDescriptor.ValidEntry(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.BitsPerSample), ref sText, out oValue));
             Assert.Equal(new[] { 1, 2 }, oValue);

@@ -1047,8 +1047,11 @@ namespace ZenraTra.Imaging
 							try
 							{
 								byte[] ab = EXIFTagBase.StringToNumericArray<byte>( sText );
-								oValue = ab;
-								bSuccess = true;
+								// Bad text gives an empty array rather than throwing, so that is a failure too.
+								if ( bSuccess = ab.Length > 0 )
+								{
+									oValue = ab;
+								}
 							}
 							catch
 							{
