@@ -79,6 +79,7 @@ namespace FolderResize.Tests
             Assert.Equal(3, dx.Exponent);
             Assert.Equal(-1.0, dx.Integer);
             Assert.Equal(-1234.5, (double)dx, 9);
+            Assert.Equal(double.PositiveInfinity, new DoubleExplicit(double.PositiveInfinity).Value);
 
             // halves go to the even neighbour, everything else to the nearest
             foreach (double[] ad in new[] { new[] { 2.5, 2 }, new[] { 3.5, 4 }, new[] { 3.2, 3 }, new[] { 2.7, 3 }, new[] { 9.6, 10 },
@@ -103,6 +104,10 @@ namespace FolderResize.Tests
             dxq = -2.3;
             dxq.Round(4, true);
             Assert.Equal(-2.5, dxq.Value, 9);
+            // a carry of the mantissa's fraction reaches its integer part
+            dxq = 1.9;
+            dxq.Round10(4, false);
+            Assert.Equal(2.0, dxq.Value, 9);
             Assert.Throws<Exception>(() => { dxq.Mantissa = 12.0; });
         }
 
@@ -113,16 +118,16 @@ namespace FolderResize.Tests
             rtf.Bold();
             rtf.Append("x");
             rtf.Color(RTFBuilder.EColor.Red);
-            rtf.AppendEscaped(@"a\b");
+            rtf.AppendEscaped(@"a\b{c}");
             string sRtf = rtf.ToString();
             Assert.StartsWith(@"{\rtf1\ansi {\colortbl;", sRtf);
-            Assert.EndsWith(@"\b x{\cf6 a\\b} \b0 }", sRtf);
+            Assert.EndsWith(@"\b x{\cf6 a\\b\{c\}} \b0 }", sRtf);
             Assert.Equal(sRtf, rtf.ToString());
 
             rtf.Mark();
             rtf.Bold();
             rtf.Unmark();
-            Assert.EndsWith(@"a\\b\b \b0 } \b0 }", rtf.ToString());
+            Assert.EndsWith(@"a\\b\{c\}\b \b0 } \b0 }", rtf.ToString());
             rtf.Reset();
             Assert.EndsWith(@";}}", rtf.ToString());
         }
@@ -440,6 +445,10 @@ namespace FolderResize.Tests
             Assert.False(rw.Success);
             Assert.Equal(new[] { "Oops: outer (inner)" }, rw.Boxes);
             Assert.True(bar.Allowed);
+            // a success after a failure reports no error
+            rw.RunAction(() => { });
+            Assert.True(rw.Success);
+            Assert.Single(rw.Boxes);
         }
 
         [Fact]
@@ -482,6 +491,9 @@ namespace FolderResize.Tests
                 Assert.Contains("line 1", lstTrace);
                 Assert.DoesNotContain("dropped", lstTrace);
                 Assert.Contains("TraceHelper: Tracing changing from Trace to None", lstTrace);
+                TraceHelper.Target = TraceHelper.ETarget.Debug;
+                TraceHelper.TraceOutLine("to debug");
+                Assert.Contains("to debug", lstTrace);
 
                 string sName = "frt_" + Guid.NewGuid().ToString("N") + ".out";
                 FileTracer.Activate(sName);
@@ -521,6 +533,7 @@ namespace FolderResize.Tests
 
             Assert.True(FileUtilities.IsSubFolder(sBase, sNew));
             Assert.False(FileUtilities.IsSubFolder(sBase, "relative"));
+            Assert.False(FileUtilities.IsSubFolder(sBase, sBase + "x" + Path.DirectorySeparatorChar + "new.txt"));
             Assert.Equal(Path.Combine("/out", "sub", "new.txt"), FileUtilities.ConvertPath(sNew, sBase, "/out"));
             Assert.Equal(new[] { Path.Combine(sBase, "sub") }, FileUtilities.GetDirectoryElements(sBase, true));
             Assert.False(FileUtilities.DirectoryEmpty(sBase));

@@ -77,6 +77,8 @@ namespace ZenraTra.General
             d = Math.Abs(d);
             // Magnitudes below 1e-19, including zero, are all reported as -20.
             if (d < 1e-19) return -20;
+            // Infinity never falls below 10, so it is reported as 0 and stays in the mantissa.
+            if (double.IsInfinity(d)) return 0;
             int ipwr = 0;
             // The two loops leave 1 <= d < 10.
             while (d >= 10.0)
@@ -184,7 +186,7 @@ namespace ZenraTra.General
         }
 
         /// <summary>
-        /// Rounds the fraction of the mantissa, keeping its integer part
+        /// Rounds the fraction of the mantissa; a carry moves into its integer part
         /// </summary>
         public void Round10(int cUnityParts, bool bForce)
         {
@@ -194,7 +196,7 @@ namespace ZenraTra.General
             double i = Integer;
             Integer = 1.0;
             Round(cUnityParts, bForce);
-            Integer = i;
+            Integer = i + (Integer - 1.0);
             if(theValue != Value)
                 Trace.WriteLine(String.Format("TimeHelper.Round10: in {0}, out {1}", theValue, Value));
         }

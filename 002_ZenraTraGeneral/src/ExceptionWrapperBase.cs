@@ -63,10 +63,12 @@ namespace ZenraTra.General
 
 		#region Algorithm Invocation
 		/// <summary>
-		/// Without barriers, BarrierList stays null and Finish skips the release.
+		/// Without barriers, BarrierList stays null and Finish skips the release. The error of an
+		/// earlier run is cleared, so each run reports its own outcome.
 		/// </summary>
 		protected virtual void Start()
 		{
+			Exception = null;
 			BarrierList = (Barriers != null) ? new BarrierGuardList(Barriers) : null;
 		}
 		/// <summary>
@@ -87,8 +89,7 @@ namespace ZenraTra.General
 		public void RunAction(Action act)
 		{
 			Start();
-			// Exceptions are captured in Exception rather than rethrown. Exception is not cleared
-			// at the start of a run, so a success after a failure still reports the old error.
+			// Exceptions are captured in Exception rather than rethrown.
 			try
 			{
 				act();

@@ -47,9 +47,8 @@ namespace ZenraTra.General
         /// <param name="cLimit">Maximum number of entries in list</param>
         public FileHistoryList(IEnumerable<string> ien, int cLimit=10) : this(cLimit)
         {
-            // Assigns cLimit without the positive check, so an explicit 0 leaves a list that Add
-            // always empties.
-            this.cLimit = cLimit;
+            // As in the other constructor, a limit of 0 or less keeps the default.
+            if (cLimit > 0) this.cLimit = cLimit;
             if (ien != null)
             {
                 foreach (string sfn in ien)

@@ -4,6 +4,8 @@ namespace ZenraTra.General
 
 	public static class FileTracer
 	{
+		private static TextWriter txwOpen = null;
+
 		public static void Activate(string sNameBase = null)
 		{
 			string
@@ -16,12 +18,20 @@ namespace ZenraTra.General
 			sPath = Path.Combine(sPath, sNameBase);
 			try
 			{
+				// The writer of an earlier activation is closed, and tracing is off until the new
+				// one is in place.
+				if (txwOpen != null)
+				{
+					TraceHelper.LineWrite = TraceHelper.StringWrite = (s) => { };
+					txwOpen.Close();
+					txwOpen = null;
+				}
 				// Any previous trace file is deleted, so each activation starts a fresh file.
 				if (File.Exists(sPath))
 					File.Delete(sPath);
 
 				TextWriter
-					txw = new StreamWriter(sPath);
+					txw = txwOpen = new StreamWriter(sPath);
 				// Each write is flushed at once, so the file holds everything written so far even
 				// if the process ends early.
 				TraceHelper.LineWrite = new TraceHelper.OutputStringLine(

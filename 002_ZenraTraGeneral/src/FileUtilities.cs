@@ -78,9 +78,12 @@ namespace ZenraTra.General
     public static bool IsSubFolder(string sBaseFolder, string sPath)
     {
       if (!Path.IsPathRooted(sPath)) return false;
-      // Prefix match over the base's length only, so "C:\Data" also matches "C:\Database\x". A
-      // base longer than the path compares unequal.
-      return (string.Compare(sBaseFolder, 0, sPath, 0, sBaseFolder.Length, true) == 0);
+      // Prefix match over the base's length, where the path must end or go on with a separator,
+      // so "C:\Data" does not match "C:\Database\x". A base longer than the path compares unequal.
+      char[] acSep = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+      string sBase = sBaseFolder.TrimEnd(acSep);
+      return (string.Compare(sBase, 0, sPath, 0, sBase.Length, true) == 0) &&
+        (sPath.Length == sBase.Length || Array.IndexOf(acSep, sPath[sBase.Length]) >= 0);
     }
     
     /// <summary>

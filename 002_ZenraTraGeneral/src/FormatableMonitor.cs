@@ -52,19 +52,19 @@ namespace ZenraTra.General
         {
             if (MonitorMessageEvent != null)
             {
-                try
+                // Each listener is invoked separately, so a throwing listener is ignored and the
+                // ones after it are still called.
+                Delegate[] ad = MonitorMessageEvent.GetInvocationList();
+                foreach (Delegate d in ad)
                 {
-                    // Each listener is invoked separately, but the try encloses the whole loop. A
-                    // throwing listener therefore stops the ones after it and is silently ignored.
-                    Delegate[] ad = MonitorMessageEvent.GetInvocationList();
-                    foreach (Delegate d in ad)
+                    MonitorMessage mm = (MonitorMessage)d;
+                    try
                     {
-                        MonitorMessage mm = (MonitorMessage)d;
                         mm(sMsg, fmtex);
                     }
+                    catch
+                    { }
                 }
-                catch
-                { }
             }
         }
     }

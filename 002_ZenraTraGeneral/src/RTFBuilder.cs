@@ -187,14 +187,19 @@ namespace ZenraTra.General
             Init();
             StringBuilder sb = new StringBuilder();
 
-            // Only backslashes are escaped; braces in the text are passed through unchanged and
-            // can unbalance groups.
+            // Backslashes and braces are escaped, so braces in the text cannot unbalance groups.
             foreach ( char c in s )
             {
                 switch ( c )
                 {
                     case '\\':
                         sb.Append(@"\\");
+                        break;
+                    case '{':
+                        sb.Append(@"\{");
+                        break;
+                    case '}':
+                        sb.Append(@"\}");
                         break;
                     default:
                         sb.Append( c );

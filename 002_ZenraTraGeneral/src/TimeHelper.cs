@@ -489,8 +489,8 @@ namespace ZenraTra.General
 			TimeHelper.ScaleInfo(escaleOut, false, out sPer);
 
 			// The "#.###" format prints nothing before the point for values under 1, so 0.5 shows
-			// as ".5".
-			return string.Format("{0:#.###} per {1}", d, sPer);
+			// as ".5"; zero itself shows as "0".
+			return string.Format("{0:#.###;-#.###;0} per {1}", d, sPer);
 		}
 
 		/// <summary>
@@ -507,7 +507,7 @@ namespace ZenraTra.General
 
 			EScale es = SpanInfo(ts, out d);
 			ScaleInfo(es, true, out sPeriod);
-			sOut = string.Format("{0:#.###} {1}", d, sPeriod);
+			sOut = string.Format("{0:#.###;-#.###;0} {1}", d, sPeriod);
 
 			return es;
 		}

@@ -51,11 +51,9 @@ namespace ZenraTra.General
           StringWrite = (s) => System.Diagnostics.Trace.Write(s);
           break;
 
-        // The Debug target installs no-op writers, exactly as None does, so nothing is written for
-        // it.
         case ETarget.Debug:
-          LineWrite = (s) => { };
-          StringWrite = (s) => { };
+          LineWrite = (s) => System.Diagnostics.Debug.WriteLine(s);
+          StringWrite = (s) => System.Diagnostics.Debug.Write(s);
           break;
 
         case ETarget.None:
