@@ -226,6 +226,9 @@ namespace FolderResize.Tests
             Assert.Throws<EXIFTagException>(() => ExifTypeDescriptor.OverrideType((KnownEXIFIDCodes)0x7773, null, EXIFPropertyTypes.Short, 1, EXIFPropertySubType.Normal));
             tdOver.Rename("MyOwnTag");
             Assert.Equal("My Own Tag", tdOver.PrintCodeName());
+            // the default descriptor has no name of its own, and its Undefined type is one byte
+            Assert.Equal("Unknown Code", ExifTypeDescriptor.DefaultDescriptor.PrintCodeName());
+            Assert.Equal(1, ExifTypeDescriptor.DefaultDescriptor.BaseTypeSize());
             Assert.Throws<EXIFTagException>(() => new ExifTypeDescriptor().Rename("x"));
 
             List<ExifTypeDescriptor> lst = ExifTypeDescriptor.GetTypes(new EXIFTypeSorter(EXIFTypeSorter.ESortKey.CodeName));
@@ -239,6 +242,9 @@ namespace FolderResize.Tests
             Assert.Equal(new[] { typeof(short), typeof(short[]) }, new[] { tScalar, tArray });
             Assert.True(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.DateTime).GetBaseTypes(out tScalar, out tArray));
             Assert.Equal(typeof(DateTime), tScalar);
+            Assert.Null(tArray);
+            // a single value gets no array type
+            Assert.True(ExifTypeDescriptor.GetItemInfo(KnownEXIFIDCodes.Orientation).GetBaseTypes(out tScalar, out tArray));
             Assert.Null(tArray);
             Assert.True(ExifTypeDescriptor.IsNumericType(typeof(uint[]), out tScalar));
             Assert.Equal(typeof(uint), tScalar);
@@ -276,6 +282,8 @@ namespace FolderResize.Tests
         {
             Assert.Equal(new Size(200, 150), ImageUtilities.ResizePreserveAspect(new Size(400, 300), new Size(200, 200)));
             Assert.Equal(new Size(150, 200), ImageUtilities.ResizePreserveAspect(new Size(300, 400), new Size(200, 200)));
+            // a wide, short target limits by its height
+            Assert.Equal(new Size(133, 100), ImageUtilities.ResizePreserveAspect(new Size(400, 300), new Size(400, 100)));
             Assert.Equal(ImageFormat.Jpeg, ImageUtilities.GetImageFormatFromExtension(".JPEG"));
             Assert.Equal(ImageFormat.Bmp, ImageUtilities.ImageFormatFromPath("/x/a.bmp"));
             Assert.Null(ImageUtilities.ImageFormatFromPath("/x/a.xyz"));
@@ -330,6 +338,9 @@ namespace FolderResize.Tests
             Assert.Equal(new[] { new EXIFRational(1, 2), new EXIFRational(30, 4) }, arat);
             Assert.Equal(0, ImagingHelper.ScanRats("1/2 x", out arat));
             Assert.Empty(arat);
+            // integers without a slash count as n/1, in the middle and at the end
+            Assert.Equal(3, ImagingHelper.ScanRats("7 1/2 3", out arat));
+            Assert.Equal(new[] { new EXIFRational(7, 1), new EXIFRational(1, 2), new EXIFRational(3, 1) }, arat);
         }
 
         [Fact]

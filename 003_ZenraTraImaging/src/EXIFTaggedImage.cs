@@ -1062,6 +1062,7 @@ namespace ZenraTra.Imaging
             EXIFTagTable newTagTbl = new EXIFTagTable();
             PropertyItem pi;
             EXIFTagBase tg;
+            Image imgLoaded = null;   // loaded here, and so released here
             //
             foreach (EXIFTagBase tgi in TagTable.Values)
             {
@@ -1070,7 +1071,7 @@ namespace ZenraTra.Imaging
                 if (tgi.Dirty || tgi.Deleted || bCloneImage)
                 {
                     if (img == null) // cloned
-                        img = LoadImageFromFile(bCloneImage);
+                        img = imgLoaded = LoadImageFromFile(bCloneImage);
                     if (tgi.Deleted)
                     {
                         try
@@ -1110,6 +1111,8 @@ namespace ZenraTra.Imaging
             }
             TagTable.Clear();
             tgtblItems = newTagTbl;
+            if (imgLoaded != null)
+                imgLoaded.Dispose();
         }
         //
         // Note:  update must support a file name path alternate.  The typical

@@ -125,8 +125,8 @@ namespace ZenraTra.Imaging
 		public static EXIFDescriptorTable AltTypesTable => tblTypesAlt;
 
 		/// <summary>
-		/// All static field initialisers, including the marker for an uncomputed base size, have
-		/// run before this body, so the BaseTypeSize call below caches a real size.
+		/// All static field initialisers have run before this body, and the marker for an
+		/// uncomputed base size is a constant, so the BaseTypeSize call below caches a real size.
 		/// </summary>
 		static ExifTypeDescriptor()
 		{
@@ -550,9 +550,10 @@ namespace ZenraTra.Imaging
 		/// </summary>
 		private string sCodeName;
 		/// <summary>
-		/// Marker for a base type size not yet computed.
+		/// Marker for a base type size not yet computed. A constant, so it holds already for the
+		/// default descriptor that the static initialisers build before this line.
 		/// </summary>
-		private static int iBaseTypeSizeUninitialized = int.MinValue;
+		private const int iBaseTypeSizeUninitialized = int.MinValue;
 		/// <summary>
 		/// Cached size in bytes of this type's basic value.
 		/// </summary>
@@ -598,9 +599,9 @@ namespace ZenraTra.Imaging
 		{
 			// Both outputs are cleared so that a false return leaves them null.
 			tArray = tScalar = null;
-			// Any count of 1 or more offers an array type, even a single value. A count of -1
-			// (variable) or 0 yields a null tArray.
-			bool bArray = Count >= 1;
+			// A count above 1, or -1 for a variable number, offers an array type. A single value
+			// (count 1) or a count of 0 yields a null tArray.
+			bool bArray = ( Count > 1 || Count == -1 );
 			EXIFPropertyTypes ept = Type;
 			// A multibyte string stored as Undefined is reported as a string, not as bytes.
 			if ( ept == EXIFPropertyTypes.Undefined && Subtype == EXIFPropertySubType.MultiByteString )
@@ -802,7 +803,8 @@ namespace ZenraTra.Imaging
 			// Every uppercase letter after the first gets a space before it, so runs of capitals
 			// split letter by letter. "ExifVersion" becomes "Exif Version" and "FNumber" becomes
 			// "F Number".
-			string sCodeName = this.CodeName();
+			// A descriptor built without a name prints the name made up from its code.
+			string sCodeName = this.CodeName() ?? CodeName( this.kcd );
 			StringBuilder sb = new StringBuilder();
 			// scan the CodeName for lower to upper transitions and insert
 			// a space at those points for readability

@@ -96,12 +96,12 @@ namespace ZenraTra.Imaging {
         /// <param name="szDesired">target image size</param>
         /// <returns>resulting size</returns>
         public static Size ResizePreserveAspect(Size szImage, Size szDesired) {
-            // the scale comes from the longer source side, or from the width on a tie. Example:
-            // 400x300 toward 200x200 gives a ratio of 0.5 and a size of 200x150; 300x400 uses the
-            // height ratio and gives 150x200.
-            float fRatio = (szImage.Height > szImage.Width) ?
-                (float)szDesired.Height / (float)szImage.Height :
-                (float)szDesired.Width / (float)szImage.Width;
+            // the scale is the smaller of the width and height ratios, so the result fits inside
+            // the target. Example: 400x300 toward 200x200 gives a ratio of 0.5 and a size of
+            // 200x150; 300x400 uses the height ratio and gives 150x200.
+            float fRatio = Math.Min(
+                (float)szDesired.Height / (float)szImage.Height,
+                (float)szDesired.Width / (float)szImage.Width);
             // the cast truncates, so 0.333 x 100 becomes 33 and is never rounded up.
             int iWidth = (int)(fRatio * szImage.Width);
             int iHeight = (int)(fRatio * szImage.Height);

@@ -92,7 +92,17 @@ namespace ZenraTra.Imaging
                         {
                             state = EScanRatState.Denom;
                         }
-                        // ignore error: no slash is allowed (int)
+                        else
+                        {   // no slash is allowed (int): it ends here, and this character is
+                            // rescanned in the White state
+                            if (!GetRat(s, i0, i - i0, out rat))
+                            {   // internal error
+                                return -1;
+                            }
+                            tmp.Add(rat);
+                            state = EScanRatState.White;
+                            bNext = false;
+                        }
                         break;
                     case EScanRatState.Denom:
                         if (!char.IsDigit(c))
@@ -119,10 +129,10 @@ namespace ZenraTra.Imaging
             //
             // finish up: 
             //
-            if (state == EScanRatState.Denom)
+            if (state == EScanRatState.Denom || state == EScanRatState.Numr)
             {   // probable numbers on the end
-                // A fraction reaching the end of the string is collected here, since the loop only
-                // closes one when a non-digit follows.
+                // A fraction or integer reaching the end of the string is collected here, since the
+                // loop only closes one when a non-digit follows.
                 int ilgt = s.Length - i0;
                 if (!GetRat(s, i0, ilgt, out rat))
                 {   // internal error
