@@ -872,7 +872,8 @@ namespace FolderResize
                 // was assigned just above.
                 cFiddle++;
                 asSelectedFiles = openFileDialog1.FileNames;
-                this.tbxImagePath.Text = this.GetBaseFolderPathName();
+                // The selected files' folder replaces any folder already in the box.
+                this.tbxImagePath.Text = Path.GetDirectoryName(asSelectedFiles[0]);
                 cFiddle--;
             }
 
