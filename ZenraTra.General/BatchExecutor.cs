@@ -23,8 +23,8 @@ namespace ZenraTra.General
             if (File.Exists(fileName))
                 return Path.GetFullPath(fileName);
 
-            var values = new ExecutableFinder { UseCache = false };
-            string path = values.Find(fileName);
+            var finder = new ExecutableFinder { UseCache = false };
+            string path = finder.Find(fileName);
             return path;
         }
 

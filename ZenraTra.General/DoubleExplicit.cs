@@ -107,11 +107,11 @@ namespace ZenraTra.General
             get { return dinteger + dfraction; }
             set
             {
-                var DXTmantissa = new DoubleExplicit(value);
+                var dblxMantissa = new DoubleExplicit(value);
                 // The magnitude must lie in [1, 10). Zero also throws, since its exponent is -20.
-                if (DXTmantissa.Exponent != 0) throw new Exception("DoubleExplicit Mantissa out of range");
-                Integer = DXTmantissa.Integer;
-                Fraction = DXTmantissa.Fraction;
+                if (dblxMantissa.Exponent != 0) throw new Exception("DoubleExplicit Mantissa out of range");
+                Integer = dblxMantissa.Integer;
+                Fraction = dblxMantissa.Fraction;
             }
         }
         public int Exponent { get { return ipwr10; } set { ipwr10 = value; } }

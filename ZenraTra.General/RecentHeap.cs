@@ -201,7 +201,7 @@ namespace ZenraTra.General
                 return default(T);
             }
 
-            T iRet = aitm[cLow];
+            T tRet = aitm[cLow];
             if (bRemove)
             {
                 aitm[cLow] = default(T);
@@ -209,7 +209,7 @@ namespace ZenraTra.General
 
                 iSerial++;      // for serial check
             }
-            return iRet;
+            return tRet;
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace ZenraTra.General
             }
 
             int i = Dec(cHigh);
-            T iRet = aitm[i];
+            T tRet = aitm[i];
             if (bRemove)
             {
                 aitm[i] = default(T);
@@ -233,7 +233,7 @@ namespace ZenraTra.General
 
                 iSerial++;      // for serial check
             }
-            return iRet;
+            return tRet;
         }
 
         /// <summary>

@@ -771,40 +771,40 @@ namespace ZenraTra.Imaging
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 // scaling illustrated: we are computing how the base image
                 // will get cut up so it fits into the Bitmap target while preserving its aspect ratio
-                // the base image is kind of "magnified" by the factor dtsthz in both x&y,
+                // the base image is kind of "magnified" by the factor dRatioX in both x&y,
                 // then subdivided into a grid of rectangles. one of the rects is taken as
                 // the entire image.  Instead of computing all the rects, we pick a reasonable
                 // one by scaling with a common factor.
-                double dtsthz = (1.0 * img.Width) / bmpThumbNail.Width;
-                double dtsthy = (1.0 * img.Height) / bmpThumbNail.Height;
+                double dRatioX = (1.0 * img.Width) / bmpThumbNail.Width;
+                double dRatioY = (1.0 * img.Height) / bmpThumbNail.Height;
                 Rectangle rtImg;
 
                 // The larger of the two ratios wins, so the drawn rectangle fits the bitmap on
                 // both axes and always starts at the top-left corner. With rescaling on, a 100x100
                 // box and a 4000x3000 image give ratios 40 and 30 and a 100x75 rectangle, leaving
                 // the bottom 25 rows undrawn.
-                if (dtsthz > dtsthy)
+                if (dRatioX > dRatioY)
                 {
                     // select x to squeeze the image: new x covers target x region
-                    if (((img.Height) / dtsthz) < bmpThumbNail.Height)
+                    if (((img.Height) / dRatioX) < bmpThumbNail.Height)
                     {
-                        rtImg = new Rectangle(0, 0, (int)(img.Width / dtsthz), (int)(img.Height / dtsthz));
+                        rtImg = new Rectangle(0, 0, (int)(img.Width / dRatioX), (int)(img.Height / dRatioX));
                     }
                     else
                     {
-                        rtImg = new Rectangle(0, 0, (int)(img.Width / dtsthy), (int)(img.Height / dtsthy));
+                        rtImg = new Rectangle(0, 0, (int)(img.Width / dRatioY), (int)(img.Height / dRatioY));
                     }
                 }
-                else // dtsthz <= dtsthy
+                else // dRatioX <= dRatioY
                 {
                     // select y to squeeze the image: new y covers target y region
-                    if (((img.Width) / dtsthy) < bmpThumbNail.Width)
+                    if (((img.Width) / dRatioY) < bmpThumbNail.Width)
                     {
-                        rtImg = new Rectangle(0, 0, (int)(img.Width / dtsthy), (int)(img.Height / dtsthy));
+                        rtImg = new Rectangle(0, 0, (int)(img.Width / dRatioY), (int)(img.Height / dRatioY));
                     }
                     else
                     {
-                        rtImg = new Rectangle(0, 0, (int)(img.Width / dtsthz), (int)(img.Height / dtsthz));
+                        rtImg = new Rectangle(0, 0, (int)(img.Width / dRatioX), (int)(img.Height / dRatioX));
                     }
                 }
                 g.DrawImage(

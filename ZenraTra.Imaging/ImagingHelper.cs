@@ -48,7 +48,7 @@ namespace ZenraTra.Imaging
             arat = new EXIFRational[0];
 
             EXIFRational rat;
-            ArrayList tmp = new ArrayList();
+            ArrayList alRats = new ArrayList();
             int i0 = -1;
             EScanRatState state = EScanRatState.White;
             int i = 0;
@@ -99,7 +99,7 @@ namespace ZenraTra.Imaging
                             {   // internal error
                                 return -1;
                             }
-                            tmp.Add(rat);
+                            alRats.Add(rat);
                             state = EScanRatState.White;
                             bNext = false;
                         }
@@ -115,7 +115,7 @@ namespace ZenraTra.Imaging
                             {   // internal error
                                 return -1;
                             }
-                            tmp.Add(rat);
+                            alRats.Add(rat);
                             state = EScanRatState.White;
                             i0 = i;
                             bNext = false;
@@ -138,20 +138,20 @@ namespace ZenraTra.Imaging
                 {   // internal error
                     return -1;
                 }
-                tmp.Add(rat);
+                alRats.Add(rat);
             }
             // Returns the count, with arat holding the fractions in input order; -1 signals a
             // failed parse.
-            if (tmp.Count < 1)
+            if (alRats.Count < 1)
             {
                 return 0;
             }
             //
             // actual and modal return type
             //
-            arat = new EXIFRational[tmp.Count];
+            arat = new EXIFRational[alRats.Count];
             int j = 0;
-            foreach (EXIFRational r1 in tmp)
+            foreach (EXIFRational r1 in alRats)
             {
                 arat[j++] = r1;
             }
