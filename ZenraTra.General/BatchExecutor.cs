@@ -24,8 +24,7 @@ namespace ZenraTra.General
                 return Path.GetFullPath(fileName);
 
             var finder = new ExecutableFinder { UseCache = false };
-            string path = finder.Find(fileName);
-            return path;
+            return finder.Find(fileName);
         }
 
         /// <summary>

@@ -48,8 +48,7 @@ namespace ZenraTra.General
                 float fTot = 0;
                 foreach (float f in lstPerf)
                 {
-                    float fp = (float)f;
-                    fTot += fp;
+                    fTot += f;
                 }
 
                 // Count is at least 1 here because a sample was just added, so the division cannot

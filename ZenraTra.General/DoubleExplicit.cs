@@ -27,7 +27,7 @@ namespace ZenraTra.General
         }
         public static implicit operator DoubleExplicit(float f)
         {
-            return new DoubleExplicit((double)f);
+            return new DoubleExplicit(f);
         }
         public static implicit operator long(DoubleExplicit dblx)
         {

@@ -162,7 +162,7 @@ namespace ZenraTra.General
         if (Directory.Exists(sPath))
         {
           // Listing the subfolders is only a probe for read access; the result is discarded.
-          string[] sa = Directory.GetDirectories(sPath);
+          Directory.GetDirectories(sPath);
           bRet = true;
         }
       }

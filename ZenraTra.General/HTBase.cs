@@ -79,8 +79,7 @@ namespace ZenraTra.General
             this.Children.Clear();
             foreach (S child in ienumChildren)
             {
-                HTBase htChild = child;
-                this.Add(htChild);
+                this.Add(child);
             }
         }
 

@@ -25,7 +25,7 @@ namespace ZenraTra.General
             // OfType<T> silently drops elements that are not of type T, and also drops null
             // elements, so a shorter result means something was lost. Example: object[] { "a", 1 }
             // converted to string[] yields one element and throws.
-            T[] atRet = ar.OfType<T>().Select(s => s).ToArray();
+            T[] atRet = ar.OfType<T>().ToArray();
             if (atRet.Length == ar.Length)
                 return atRet;
             throw new ApplicationException("Array conversion failed (some element unconvertible)");

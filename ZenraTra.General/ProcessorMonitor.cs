@@ -272,11 +272,11 @@ namespace ZenraTra.General
                 {
                     // The int cast truncates, so with an adjustment of 0.3 a delay of 3ms
                     // decreases to 2 but never increases: 3 + 0.9 truncates back to 3.
-                    cMsCurrent = (int)((float)cMsCurrent + (float)cMsCurrent*fThreshholdAdjust);
+                    cMsCurrent = (int)(cMsCurrent + cMsCurrent * fThreshholdAdjust);
                 }
                 else if (bChange = (fpct < fThreshhold - fThreshholdTolerance))
                 {
-                    cMsCurrent = (int)((float)cMsCurrent - (float)cMsCurrent * fThreshholdAdjust);
+                    cMsCurrent = (int)(cMsCurrent - cMsCurrent * fThreshholdAdjust);
                 }
 
                 // Impose the min/max boundaries

@@ -164,13 +164,11 @@ namespace ZenraTra.General
         /// <param name="t"></param>
         public virtual void Add(T t)
         {
-            int i;
-
             // If the list is full, adjust cLow at index
             // There is always at least one empty entry, because
             // the length of aitm is 1 greater than the allowed max.
 
-            aitm[i = cHigh++] = t;
+            aitm[cHigh++] = t;
             if (cHigh == cMax)
             {
                 cHigh = 0;

@@ -80,7 +80,7 @@ namespace ZenraTra.General
 					do
 					{
 						cUnitsPerGrid = cunitsper;
-						DoubleExplicit dnumunits = (DoubleExplicit)(double)cUnitsPerGrid;
+						DoubleExplicit dnumunits = cUnitsPerGrid;
 						dnumunits.Round(2, true);
 						float cpersec = (float)dnumunits * fGridsAtUnit;
 
@@ -179,10 +179,10 @@ namespace ZenraTra.General
 			switch (esc)
 			{
 				// The cast to long truncates, so a fraction of a tick is dropped.
-				case EScale.Days: cTicks = (long)(dblRet * (double)TimeSpan.TicksPerDay); break;
-				case EScale.Hours: default: cTicks = (long)(dblRet * (double)TimeSpan.TicksPerHour); break;
-				case EScale.Minutes: cTicks = (long)(dblRet * (double)TimeSpan.TicksPerMinute); break;
-				case EScale.Seconds: cTicks = (long)(dblRet * (double)TimeSpan.TicksPerSecond); break;
+				case EScale.Days: cTicks = (long)(dblRet * TimeSpan.TicksPerDay); break;
+				case EScale.Hours: default: cTicks = (long)(dblRet * TimeSpan.TicksPerHour); break;
+				case EScale.Minutes: cTicks = (long)(dblRet * TimeSpan.TicksPerMinute); break;
+				case EScale.Seconds: cTicks = (long)(dblRet * TimeSpan.TicksPerSecond); break;
 			}
 			return new TimeSpan(cTicks);
 		}
@@ -396,7 +396,6 @@ namespace ZenraTra.General
 		/// <returns>Scale to use</returns>
 		static public EScale SpanInfo(TimeSpan ts, out double dSpan)
 		{
-			double dsp;
 			EScale esc = EScale.Days;
 			double d = ts.TotalDays;
 
@@ -417,8 +416,7 @@ namespace ZenraTra.General
 					}
 				}
 			}
-			dsp = d;
-			dSpan = dsp;
+			dSpan = d;
 			return esc;
 		}
 
@@ -455,7 +453,7 @@ namespace ZenraTra.General
 					es = SpanScale(epass);
 				// Converts a rate per esc unit into a rate per epass unit by the ratio of their
 				// lengths. For example, 2 per minute is 120 per hour.
-				double dRescale = (din * (double)es.Ticks) / esin.Ticks;
+				double dRescale = (din * es.Ticks) / esin.Ticks;
 				int cpowerRescale = DoubleExplicit.PowerOf10(dRescale),
 					cpowerCurrent = DoubleExplicit.PowerOf10(dv);
 				int cpowerDifference = Math.Abs(cpowerRescale) - Math.Abs(cpowerCurrent);

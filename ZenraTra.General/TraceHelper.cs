@@ -38,8 +38,7 @@ namespace ZenraTra.General
     {
       // The field starts at None, so setting Trace here passes the inequality check in the setter
       // and installs the real writers.
-      ETarget et = ETarget.Trace;
-      Target = et;
+      Target = ETarget.Trace;
     }
 
     private static void SetDelegates()

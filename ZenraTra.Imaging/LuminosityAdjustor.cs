@@ -52,8 +52,7 @@ namespace ZenraTra.Imaging {
             if (iBlue > 255) iBlue = 255;
             // Color.FromArgb throws ArgumentException for any component outside 0 to 255, so a
             // negative factor that yields a negative component fails here.
-            Color clr1 = Color.FromArgb(iTrans, iRed, iGreen, iBlue);
-            return clr1;
+            return Color.FromArgb(iTrans, iRed, iGreen, iBlue);
         }
 
         /// <summary>
