@@ -364,22 +364,22 @@ namespace ZenraTra.General
 					odstr = "day";
 					// These are tick multipliers, 10,000,000 ticks per second, so seconds give 1e7
 					// and days give 8.64e11. An unknown scale returns 0 with an empty name.
-					dmultiplier = 24.0 * 3600.0 * 10000000.0;
+					dmultiplier = TimeSpan.TicksPerDay;
 					break;
 				case EScale.Hours:
 					fastr = "hours";
 					odstr = "hour";
-					dmultiplier = 3600.0 * 10000000.0;
+					dmultiplier = TimeSpan.TicksPerHour;
 					break;
 				case EScale.Minutes:
 					fastr = "minutes";
 					odstr = "minute";
-					dmultiplier = 60.0 * 10000000.0;
+					dmultiplier = TimeSpan.TicksPerMinute;
 					break;
 				case EScale.Seconds:
 					fastr = "seconds";
 					odstr = "second";
-					dmultiplier = 10000000.0;
+					dmultiplier = TimeSpan.TicksPerSecond;
 					break;
 			}
 

@@ -77,7 +77,7 @@ namespace ZenraTra.Imaging
     
             // Input too short for eight bytes from ofs leaves 0/0, which prints as "N/A". A null
             // array throws.
-            if (data.Length >= ofs + 8)
+            if (data.Length >= ofs + SizeInBytes)
             {
                 // Each part is four little-endian bytes, numerator first. A top byte of 128 or
                 // more makes the part negative.

@@ -681,7 +681,7 @@ namespace ZenraTra.Imaging
 					break;
 				case EXIFPropertyTypes.UnsignedRational:
 				case EXIFPropertyTypes.SignedRational:
-					iSize = 8;
+					iSize = EXIFRational.SizeInBytes;
 					break;
 				case EXIFPropertyTypes.UnsignedInt:
 				case EXIFPropertyTypes.SignedInt:
