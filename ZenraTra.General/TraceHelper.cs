@@ -21,8 +21,8 @@ namespace ZenraTra.General
       set {
         if (value != eTarget)
         {
-          // Logged before the switch so this line goes out through the old target, while line 31
-          // goes through the new one.
+          // Logged before the switch so this line goes out through the old target, while the
+          // closing line goes through the new one.
           TraceOutLine("TraceHelper: Tracing changing from {0} to {1}", Target, value);
           eTarget = value;
           SetDelegates();
