@@ -240,7 +240,7 @@ namespace FolderResize
             this.ckbxResize.TabIndex = 14;
             this.ckbxResize.Text = "Resize to new width";
             this.ckbxResize.UseVisualStyleBackColor = true;
-            this.ckbxResize.CheckedChanged += new System.EventHandler(this.ckbResize_CheckedChanged);
+            this.ckbxResize.CheckedChanged += new System.EventHandler(this.ckbxResize_CheckedChanged);
             // 
             // panel1
             // 
@@ -318,7 +318,7 @@ namespace FolderResize
             this.ckbxSuffix.TabIndex = 21;
             this.ckbxSuffix.Text = "Apply suffix to names";
             this.ckbxSuffix.UseVisualStyleBackColor = true;
-            this.ckbxSuffix.CheckedChanged += new System.EventHandler(this.cbxSuffix_CheckedChanged);
+            this.ckbxSuffix.CheckedChanged += new System.EventHandler(this.ckbxSuffix_CheckedChanged);
             // 
             // tbxSuffix
             // 
@@ -461,8 +461,8 @@ namespace FolderResize
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Resize Images in Folder";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormFldResize_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.Resize += new System.EventHandler(this.Form1_Resize);
+            this.Load += new System.EventHandler(this.FormFldResize_Load);
+            this.Resize += new System.EventHandler(this.FormFldResize_Resize);
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDown1)).EndInit();
             this.panel1.ResumeLayout(false);
             this.ResumeLayout(false);
@@ -928,7 +928,7 @@ namespace FolderResize
 
 
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void FormFldResize_Load(object sender, EventArgs e)
         {
             try
             {
@@ -951,7 +951,7 @@ namespace FolderResize
         }
   
 
-        private void Form1_Resize(object sender, EventArgs e)
+        private void FormFldResize_Resize(object sender, EventArgs e)
         {
 
         }
@@ -974,7 +974,7 @@ namespace FolderResize
             HandleActivation();
         }
 
-        private void ckbResize_CheckedChanged(object sender, EventArgs e)
+        private void ckbxResize_CheckedChanged(object sender, EventArgs e)
         {
             HandleActivation();
         }
@@ -993,7 +993,7 @@ namespace FolderResize
                 string.Format("\"{0}\"", sPath));
         }
 
-        private void cbxSuffix_CheckedChanged(object sender, EventArgs e)
+        private void ckbxSuffix_CheckedChanged(object sender, EventArgs e)
         {
             HandleActivation();
         }
