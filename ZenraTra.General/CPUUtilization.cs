@@ -76,8 +76,7 @@ namespace ZenraTra.General
         {
             // Takes a fresh sample, so calling ToString also moves the averaging window.
             float fPct = Percentage();
-            string s = string.Format("{0:##0.00}%", fPct);
-            return s;
+            return string.Format("{0:##0.00}%", fPct);
         }
     }
 }

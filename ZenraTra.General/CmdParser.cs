@@ -382,8 +382,7 @@ namespace ZenraTra.General
                 return null;
             // The key is the boxed int Order, not OrderBase, so argument i is the i-th non-option
             // string.
-            CmdLineArgument clArg = Items[i] as CmdLineArgument;
-            return clArg;
+            return Items[i] as CmdLineArgument;
         }
         public string ArgumentString(int i)
         {

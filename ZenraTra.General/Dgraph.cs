@@ -807,8 +807,7 @@ namespace ZenraTra.General
     {
       // The edge takes the graph of vtxFrom, the parent, not this instance. Duplicates are not
       // checked; see EdgeExists.
-      Edge edg = new Edge(vtxFrom, vtxTo);
-      return edg;
+      return new Edge(vtxFrom, vtxTo);
     }
 
     /// <summary>

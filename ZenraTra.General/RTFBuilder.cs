@@ -139,8 +139,7 @@ namespace ZenraTra.General
                 return EStack.None;
             }
             int i = alStack.Count - 1;
-            EStack estk = (EStack) alStack[i]; 
-            return estk;
+            return (EStack) alStack[i];
         }
 
         private EStack Pop()

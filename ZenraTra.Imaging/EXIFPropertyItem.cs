@@ -154,8 +154,7 @@ namespace ZenraTra.Imaging {
         public static ExifTypeDescriptor GetDescriptor(PropertyItem prop) {
             // the descriptor is looked up from the id, the declared type and the byte length
             // together.
-            ExifTypeDescriptor tdesc = ExifTypeDescriptor.GetItemInfo(prop.Id, (int)prop.Type, prop.Len);
-            return tdesc;
+            return ExifTypeDescriptor.GetItemInfo(prop.Id, prop.Type, prop.Len);
         }
         /// <summary>
         /// a static date value (1 January 1900) representing an unset data field.
@@ -822,8 +821,7 @@ namespace ZenraTra.Imaging {
         /// <returns>cast object or null</returns>
         public static T Downcast<T>(EXIFTagBase tbase) where T : EXIFTagBase {
             if (tbase == null) return null;
-            T tdown = tbase as T;
-            return tdown;
+            return tbase as T;
         }
         /// <summary>
         /// careful downcast operator
